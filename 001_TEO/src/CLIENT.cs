@@ -187,7 +187,7 @@ namespace TEO
                 }
                 if (buffer.ToString() == "1")
                 {
-                    rsp = ((int)TEOGlobal.tmcomms.mailadata110).ToString();
+                    rsp = ((int)TEOGlobal.tmcomms.getmail110).ToString();
                     buffer.Clear();
                     str = rsp + '\0';
                     stream.Write(Encoding.ASCII.GetBytes(str), 0, str.Length);
