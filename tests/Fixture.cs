@@ -1,5 +1,7 @@
 extern alias teo;
 using System;
+using System.Collections.Generic;
+using System.Data;
 using System.Configuration;
 using System.IO;
 using System.Threading.Tasks;
@@ -39,11 +41,11 @@ namespace TEO.Tests
             return prefix + Guid.NewGuid().ToString("N");
         }
 
-        public static string Run(TEOGlobal.tblock block, string port = Port)
+        public static string Run(TEOGlobal.tblock block, string port = Port, string server = "127.0.0.1")
         {
             TaskCompletionSource<string> result = new TaskCompletionSource<string>();
             Client client = new Client();
-            client.setServer(port, "127.0.0.1");
+            client.setServer(port, server);
             client.ClientRec += (sender, msg) => result.TrySetResult(msg);
             client.start(block);
             Assert.True(result.Task.Wait(60000), "no answer from Client");
@@ -108,6 +110,55 @@ namespace TEO.Tests
             signin = TEOGlobal.signin;
             ID = TEOGlobal.ID;
             return result;
+        }
+
+        /// <summary>
+        /// A mail to another user as the client program builds it, before Prepeare
+        /// </summary>
+        public TMail Mail(User to, string text, string password)
+        {
+            TMail mail = new TMail();
+            mail.SelContacts.Add(to.signin.pkey, TEOGlobal.GetTextC(to.signin.uid) + ":127.0.0.1");
+            mail.FROM = signin.uid;
+            mail.Pkey = signin.pkey;
+            mail.Sended = DateTime.Now;
+            mail.Subject = "Hello, it's me";
+            mail.Body = text;
+            mail.Password = TEOGlobal.cpwd(password);
+            return mail;
+        }
+
+        public string Send(TMail mail, string port = Fixture.Port, string server = "127.0.0.1")
+        {
+            Use();
+            mail.Prepeare();
+            TEOGlobal.tblock block = new TEOGlobal.tblock();
+            block.mcomm = TEOGlobal.tmcomms.sendmail120;
+            block.value = Serialisation.SerializeStrCompressed(mail);
+            return Fixture.Run(block, port, server);
+        }
+
+        public string Receive(string port = Fixture.Port)
+        {
+            Use();
+            TEOGlobal.tblock block = new TEOGlobal.tblock();
+            block.mcomm = TEOGlobal.tmcomms.getmail110;
+            return Fixture.Run(block, port);
+        }
+
+        public List<TMail> Inbox()
+        {
+            Use();
+            List<TMail> mails = new List<TMail>();
+            foreach (DataRow row in DB.SQLResult("SELECT * FROM ARCHIV").Tables[0].Rows)
+                if ((string)row["FKFOLDER"] == TEOGlobal.folderinbox)
+                    mails.Add((TMail)Serialisation.DeSerializeStrCompressed(Convert.ToBase64String((byte[])row["BODY"])));
+            return mails;
+        }
+
+        public long Waiting()
+        {
+            return Fixture.CountOnServer("SELECT count(*) FROM MESSAGE JOIN MUSER ON FKMUSER = MUSERID WHERE MID = @p1 AND TRANSPORT = 0", signin.pkey);
         }
     }
 }

@@ -259,7 +259,7 @@ namespace TEO
             catch (Exception ex)
             {
                 Log.wlog(ex, "Getmail", Log.tlog.client);
-                if (ex.HResult == -2146252800)
+                if (ex.HResult == -2146232800)
                 {
                     resultstr = "1001";
                     return resultstr;
@@ -387,7 +387,7 @@ namespace TEO
             catch (Exception exd)
             {
                 Log.wlog(exd, "Client " + block.mcomm.ToString(), Log.tlog.client);
-                if (exd.HResult == -2146252800)
+                if (exd.HResult == -2146232800)
                 {
                     resultstr = "1001";
                 }
@@ -465,7 +465,7 @@ namespace TEO
             catch (Exception exr)
             {
                 Log.wlog(exr, "Client " + block.mcomm.ToString(), Log.tlog.client);
-                if (exr.HResult == -2146252800)
+                if (exr.HResult == -2146232800)
                 {
                     return "1001";
                 }
