@@ -27,7 +27,7 @@ namespace TEOClient
 
         public static bool canSaveUser(TEOGlobal.tsignin signin)
         {
-            DataSet s = DBCe.SQLResult("SELECT * FROM MUSER WHERE CREDITS='" + SqlQuote(TEOGlobal.GetText(signin.pkey)) + "'");
+            DataSet s = DB.SQLResult("SELECT * FROM MUSER WHERE CREDITS='" + SqlQuote(TEOGlobal.GetText(signin.pkey)) + "'");
             if (s.Tables[0].Rows.Count > 0)
             {
                 return false;
@@ -45,7 +45,7 @@ namespace TEOClient
             s = s.Replace("%3%", SqlQuote(TEOGlobal.GetText(signin.uid)));
             s = s.Replace("%4%", SqlQuote(TEOGlobal.GetText(signin.pwd)));
             s = s.Replace("%5%", SqlQuote(TEOGlobal.GetText(signin.pkey)));
-            if (DBCe.SQLCommand(s) > 0)
+            if (DB.SQLCommand(s) > 0)
             {
                 return true;
             }
