@@ -108,7 +108,7 @@ namespace TEOClient
         private void Send(object sender, EventArgs e)
         {
             TMail mail = new TMail();
-            mail.SelContacts.Add(txtToKey.Text, txtToAddress.Text + ":" + TEOGlobal.signin.server);
+            mail.SelContacts.Add(txtToKey.Text, txtToAddress.Text + ":" + txtServer.Text);
             mail.FROM = TEOGlobal.signin.uid;
             mail.Pkey = TEOGlobal.signin.pkey;
             mail.Sended = DateTime.Now;
@@ -132,7 +132,7 @@ namespace TEOClient
             block.mcomm = mcomm;
             block.value = value;
             Client client = new Client();
-            client.setServer(TEOGlobal.signin.port, TEOGlobal.signin.server);
+            client.setServer(txtPort.Text, txtServer.Text);
             client.ClientRec += (sender, msg) => BeginInvoke(new Action(() => Result(block.mcomm, msg)));
             TEOGlobal.inProgress = true;
             lblStatus.Text = mcomm + " ...";

@@ -89,6 +89,7 @@ namespace System.Data.OleDb
         }
     }
 
+    // Positional: the command names it; Npgsql takes the type from the value
     public sealed class OleDbParameter
     {
         internal readonly NpgsqlParameter parameter = new NpgsqlParameter();
