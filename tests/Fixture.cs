@@ -74,7 +74,7 @@ namespace TEO.Tests
         public string localDB;
         public string ID;
 
-        public User(int usertype = 0, string company = null, string companypwd = "")
+        public User(int usertype = 0, string company = null)
         {
             string file = Path.Combine(Path.GetTempPath(), Fixture.Fresh("teo") + ".sqlite");
             localDB = "Data Source=" + file;
@@ -86,7 +86,7 @@ namespace TEO.Tests
             signin.server = "127.0.0.1";
             signin.port = Fixture.Port;
             signin.memberid = company ?? Fixture.Company;
-            signin.comppwd = companypwd;
+            signin.comppwd = "";
             signin.usertype = usertype;
         }
 
