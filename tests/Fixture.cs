@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Configuration;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using Npgsql;
 using Xunit;
@@ -22,14 +23,14 @@ namespace TEO.Tests
         public const string Port = "50013";
         public static readonly string Company = Fresh("co");
         public const string CompanyPassword = "secret";
+        public static readonly Server Server = new Server();
 
         static Fixture()
         {
             TEOGlobal.cc = ConfigurationManager.OpenExeConfiguration(typeof(Server).Assembly.Location)
                 .ConnectionStrings.ConnectionStrings["TEO"].ConnectionString;
-            Server server = new Server();
-            server.startListetener();
-            server.listhread.IsBackground = true;
+            Server.startListetener();
+            Server.listhread.IsBackground = true;
             OleDb.OleDbParameter[] parms = { new OleDb.OleDbParameter("?", OleDb.OleDbType.VarChar), new OleDb.OleDbParameter("?", OleDb.OleDbType.VarChar) };
             parms[0].Value = Company;
             parms[1].Value = CompanyPassword;
@@ -44,11 +45,14 @@ namespace TEO.Tests
         public static string Run(TEOGlobal.tblock block, string port = Port, string server = "127.0.0.1")
         {
             TaskCompletionSource<string> result = new TaskCompletionSource<string>();
+            List<string> results = new List<string>();
             Client client = new Client();
             client.setServer(port, server);
-            client.ClientRec += (sender, msg) => result.TrySetResult(msg);
+            client.ClientRec += (sender, msg) => { lock (results) results.Add(msg); result.TrySetResult(msg); };
             client.start(block);
             Assert.True(result.Task.Wait(60000), "no answer from Client");
+            Thread.Sleep(100);
+            lock (results) Assert.Equal(new[] { result.Task.Result }, results);
             return result.Task.Result;
         }
 

@@ -1,5 +1,6 @@
 extern alias teo;
 using System;
+using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using Xunit;
@@ -73,7 +74,7 @@ namespace TEO.Tests
             User stranger = new User(), to = Registered();
 
             Assert.Equal("998", stranger.Receive());
-            Assert.Equal("unknown998", stranger.Send(stranger.Mail(to, "text", "pass")));
+            Assert.Equal("998", stranger.Send(stranger.Mail(to, "text", "pass")));
             Assert.Equal(0, to.Waiting());
         }
 
@@ -93,6 +94,16 @@ namespace TEO.Tests
             Assert.Equal(2, from.Inbox().Count);
 
             port = FreePort(out silent);
+            silent.AcceptTcpClientAsync().ContinueWith(accepted =>
+            {
+                NetworkStream stream = accepted.Result.GetStream();
+                while (stream.ReadByte() > 0) { }
+                accepted.Result.Close();
+            });
+            Assert.Equal("999", from.Receive(port));
+            silent.Stop();
+
+            port = FreePort(out silent);
             int timeout = TEOGlobal.ReceiveTimeout;
             TEOGlobal.ReceiveTimeout = 1000;
             try
@@ -104,6 +115,40 @@ namespace TEO.Tests
                 TEOGlobal.ReceiveTimeout = timeout;
                 silent.Stop();
             }
+        }
+
+        [Fact]
+        public void ServerOutlivesBrokenConnections()
+        {
+            BlockingCollection<string> results = new BlockingCollection<string>();
+            Server.serverreceive handler = (sender, msg) => results.Add(msg);
+            Fixture.Server.ServerRec += handler;
+            int timeout = TEOGlobal.ReceiveTimeout;
+            TEOGlobal.ReceiveTimeout = 1000;
+            string result;
+            try
+            {
+                using (TcpClient silent = new TcpClient("127.0.0.1", int.Parse(Fixture.Port)))
+                {
+                    Assert.True(results.TryTake(out result, 10000), "silent connection not ended");
+                    Assert.Equal("999", result);
+                }
+                using (TcpClient closing = new TcpClient("127.0.0.1", int.Parse(Fixture.Port)))
+                {
+                    NetworkStream stream = closing.GetStream();
+                    stream.Write(new byte[] { (byte)'0', 0 }, 0, 2);
+                    Assert.Equal('0', stream.ReadByte());
+                    closing.Client.Shutdown(SocketShutdown.Send);
+                    Assert.True(results.TryTake(out result, 10000), "closed connection not ended");
+                    Assert.Equal("999", result);
+                }
+            }
+            finally
+            {
+                TEOGlobal.ReceiveTimeout = timeout;
+                Fixture.Server.ServerRec -= handler;
+            }
+            Registered();
         }
 
         [Fact]

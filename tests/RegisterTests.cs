@@ -1,4 +1,5 @@
 using System.Data;
+using System.IO;
 using Xunit;
 
 namespace TEO.Tests
@@ -37,6 +38,10 @@ namespace TEO.Tests
 
             Assert.Equal("104", new User(1, Fixture.Fresh("co")).Register());
             Assert.Equal("999", new User(0, Fixture.Fresh("co")).Register());
+
+            User unsaved = new User();
+            unsaved.localDB = "Data Source=" + Path.Combine(Path.GetTempPath(), Fixture.Fresh("teo") + ".sqlite");
+            Assert.Equal("999", unsaved.Register());
         }
     }
 }

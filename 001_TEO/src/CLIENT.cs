@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Net.Sockets;
 using System.Threading;
+using System.IO;
 namespace TEO
 {
     public class Client
@@ -55,6 +56,7 @@ namespace TEO
                 {
                     //Server nicht verfügbar
                     Log.wlog(exl, Log.tlog.client);
+                    client.Close();
                     CreateMail.SendFailed((TEOGlobal.tblock)obj, server);
                     serversendfailed = true;
                     resultstr = 1000.ToString();                    
@@ -105,7 +107,7 @@ namespace TEO
 
                     client.Close();
                     TEOGlobal.inProgress = false;
-                    if (ClientRec != null)
+                    if (ClientRec != null && strb.Length > 0)
                     {
                         ClientRec(this, strb.ToString());
                     }
@@ -150,6 +152,7 @@ namespace TEO
                 stream.Write(Encoding.ASCII.GetBytes(str), 0, str.Length);
                 while ((input = stream.ReadByte()) != '\0')
                 {
+                    if (input == -1) throw new EndOfStreamException();
                     buffer.Append((char)input);
                 }
                 if (buffer.ToString() == rsp)
@@ -163,6 +166,7 @@ namespace TEO
                 
                 while ((input = stream.ReadByte()) != '\0')
                 {
+                    if (input == -1) throw new EndOfStreamException();
                     buffer.Append((char)input);
                 }
                 if (buffer.ToString() == ((int)TEOGlobal.tmcomms.unknown998).ToString())
@@ -196,6 +200,7 @@ namespace TEO
                         buffer.Clear();
                         while ((input = stream.ReadByte()) != '\0')
                         {
+                            if (input == -1) throw new EndOfStreamException();
                             buffer.Append((char)input);
                         }
                         if (buffer.ToString() == "202")
@@ -227,6 +232,7 @@ namespace TEO
                         stream.Write(Encoding.ASCII.GetBytes(str), 0, str.Length);
                         while ((input = stream.ReadByte()) != '\0')
                         {
+                            if (input == -1) throw new EndOfStreamException();
                             buffer.Append((char)input);
                         }
                         try
@@ -327,6 +333,7 @@ namespace TEO
                 int input;
                 while ((input = stream.ReadByte()) != '\0')
                 {
+                    if (input == -1) throw new EndOfStreamException();
                     buffer.Append((char)input);
                 }
                 if (buffer.ToString() == rsp)
@@ -340,16 +347,17 @@ namespace TEO
                 buffer.Clear();
                 while ((input = stream.ReadByte()) != '\0')
                 {
+                    if (input == -1) throw new EndOfStreamException();
                     buffer.Append((char)input);
                 }
                 if (buffer.ToString() == ((int)TEOGlobal.tmcomms.unknown998).ToString())
                 {
-                    resultstr = TEOGlobal.tmcomms.unknown998.ToString();
+                    resultstr = ((int)TEOGlobal.tmcomms.unknown998).ToString();
                     return resultstr;
                 }
                 if (buffer.ToString() == ((int)TEOGlobal.tmcomms.error).ToString())
                 {
-                    resultstr = TEOGlobal.tmcomms.error.ToString();
+                    resultstr = ((int)TEOGlobal.tmcomms.error).ToString();
                     return resultstr;
                 }
                 if (buffer.ToString() == "1")
@@ -360,6 +368,7 @@ namespace TEO
                     stream.Write(Encoding.ASCII.GetBytes(str), 0, str.Length);
                     while ((input = stream.ReadByte()) != '\0')
                     {
+                        if (input == -1) throw new EndOfStreamException();
                         buffer.Append((char)input);
                     }
                     if (buffer.ToString() == "120")
@@ -370,6 +379,7 @@ namespace TEO
                         buffer.Clear();
                         while ((input = stream.ReadByte()) != '\0')
                         {
+                            if (input == -1) throw new EndOfStreamException();
                             buffer.Append((char)input);
                         }
                         resultstr = buffer.ToString();
@@ -417,6 +427,7 @@ namespace TEO
                 int input;
                 while ((input = stream.ReadByte()) != '\0')
                 {
+                    if (input == -1) throw new EndOfStreamException();
                     buffer.Append((char)input);
                 }
                 if (buffer.ToString() == rsp)
@@ -427,6 +438,7 @@ namespace TEO
                 buffer.Clear();
                 while ((input = stream.ReadByte()) != '\0')
                 {
+                    if (input == -1) throw new EndOfStreamException();
                     buffer.Append((char)input);
                 }
                 string recd = buffer.ToString();
@@ -438,6 +450,7 @@ namespace TEO
                         buffer.Clear();
                         while ((input = stream.ReadByte()) != '\0')
                         {
+                            if (input == -1) throw new EndOfStreamException();
                             buffer.Append((char)input);
                         }
 
@@ -448,15 +461,17 @@ namespace TEO
                             {
                                 str = "106" + '\0';
                                 stream.Write(Encoding.ASCII.GetBytes(str), 0, str.Length);
+                                return "101";
                             }
 
                         }
-                        catch
+                        catch (Exception exs)
                         {
-                            str = ((int)TEOGlobal.tmcomms.error).ToString() + '\0';
-                            stream.Write(Encoding.ASCII.GetBytes(str), 0, str.Length);
+                            Log.wlog(exs, "Client " + block.mcomm.ToString(), Log.tlog.client);
                         }
-                        return "101";
+                        str = ((int)TEOGlobal.tmcomms.error).ToString() + '\0';
+                        stream.Write(Encoding.ASCII.GetBytes(str), 0, str.Length);
+                        return ((int)TEOGlobal.tmcomms.error).ToString();
                     default:
                         return recd;
                 }

@@ -14,38 +14,44 @@ namespace TEO
 
         public static Int32 SQLExecuteClient(String command)
         {
+            SqlConnection dbcon = new SqlConnection(TEOGlobal.cc);
             try
             {
-                SqlConnection dbcon = new SqlConnection(TEOGlobal.cc);
                 SqlCommand dbcommand = new SqlCommand(command, dbcon);
                 dbcon.Open();
                 int num = dbcommand.ExecuteNonQuery();
-                dbcon.Close();
                 return num;
             }
             catch(SqlException sqlex)
             {
                 Log.wlog(sqlex,command,Log.tlog.server);
                 return -1;
-            };
+            }
+            finally
+            {
+                dbcon.Close();
+            }
         }
 
         public static Int32 SQLExecuteOleDB(String command)
         {
+            OleDbConnection dbcon = new OleDbConnection(TEOGlobal.cc);
             try
             {
-                OleDbConnection dbcon = new OleDbConnection(TEOGlobal.cc);
                 OleDbCommand dbcommand = new OleDbCommand(command, dbcon);
                 dbcon.Open();
                 int num = dbcommand.ExecuteNonQuery();
-                dbcon.Close();
                 return num;
             }
             catch (OleDbException OleDBex)
             {
                 Log.wlog(OleDBex, command, Log.tlog.server);
                 return -1;
-            } 
+            }
+            finally
+            {
+                dbcon.Close();
+            }
         }
 
 
@@ -53,22 +59,25 @@ namespace TEO
         public static Int32 SQLCommand(String commandstr, OleDbParameter[] param)
         {
             int num = -1;
+            OleDbConnection dbcon = new OleDbConnection(TEOGlobal.cc);
             try
             {
-                OleDbConnection dbcon = new OleDbConnection(TEOGlobal.cc);
                 OleDbCommand dbcommand = dbcon.CreateCommand();
                 dbcommand.CommandText = commandstr;
                 dbcommand.Parameters.AddRange(param);
                 dbcon.Open();
                 dbcommand.Prepare();
                 num = dbcommand.ExecuteNonQuery();
-                dbcon.Close();
                 return num;
             }
             catch (OleDbException OleDBex)
             {
                 Log.wlog(OleDBex, Log.tlog.server);
                 return num;
+            }
+            finally
+            {
+                dbcon.Close();
             }
         }
         public static String Unidate(DateTime odate)
@@ -93,9 +102,15 @@ namespace TEO
             dbcommand.CommandText = commandstr;
             dbcommand.Parameters.AddRange(param);
             dbcon.Open();
-            dbcommand.Prepare();
-            num = dbcommand.ExecuteNonQuery();
-            dbcon.Close();
+            try
+            {
+                dbcommand.Prepare();
+                num = dbcommand.ExecuteNonQuery();
+            }
+            finally
+            {
+                dbcon.Close();
+            }
             return num;
 
         }
@@ -106,8 +121,14 @@ namespace TEO
             SqlCeCommand dbcommand = dbcon.CreateCommand();
             dbcommand.CommandText = commandstr;            
             dbcon.Open();
-            num = dbcommand.ExecuteNonQuery();
-            dbcon.Close();
+            try
+            {
+                num = dbcommand.ExecuteNonQuery();
+            }
+            finally
+            {
+                dbcon.Close();
+            }
             return num;
 
         }

@@ -7,6 +7,7 @@ using System.Data;
 using System.Data.OleDb;
 using System.Threading;
 using System.Net;
+using System.IO;
 
 
 namespace TEO
@@ -31,21 +32,30 @@ namespace TEO
             int atomVal;
             string msg = "";
 
-            using (NetworkStream networkStream = client.GetStream())
+            try
             {
-             
-                while ((atomVal = networkStream.ReadByte()) != 0) {
-                    strBuffer.Append((char)atomVal);
-                   }
+                using (NetworkStream networkStream = client.GetStream())
+                {
+                 
+                    while ((atomVal = networkStream.ReadByte()) != 0) {
+                        if (atomVal == -1) throw new EndOfStreamException();
+                        strBuffer.Append((char)atomVal);
+                       }
 
-                switch (strBuffer.ToString()) { 
-                    case "100":
-                        msg = proceedRegister(networkStream);
-                        break;
-                    case "0":
-                        msg = proceedMail(networkStream);
-                        break;
+                    switch (strBuffer.ToString()) { 
+                        case "100":
+                            msg = proceedRegister(networkStream);
+                            break;
+                        case "0":
+                            msg = proceedMail(networkStream);
+                            break;
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                Log.wlog(ex, "ProcessIncomingData", Log.tlog.server);
+                msg = ((int)TEOGlobal.tmcomms.error).ToString();
             }
 
             if (ServerRec!= null)
@@ -69,6 +79,7 @@ namespace TEO
                stream.Write(System.Text.Encoding.ASCII.GetBytes(msg), 0, msg.Length);
               
                while ((atomVal = stream.ReadByte()) != 0) {        
+                   if (atomVal == -1) throw new EndOfStreamException();
                    strBuffer.Append((char)atomVal);
                }
                try
@@ -111,6 +122,7 @@ namespace TEO
 
                while ((atomVal = stream.ReadByte()) != 0)
                {
+                   if (atomVal == -1) throw new EndOfStreamException();
                    strBuffer.Append((char)atomVal);
                }
                 switch (strBuffer.ToString())
@@ -172,6 +184,7 @@ namespace TEO
                    strBuffer.Clear();
                    while ((atomVal = stream.ReadByte()) != 0)
                    {
+                       if (atomVal == -1) throw new EndOfStreamException();
                        strBuffer.Append((char)atomVal);
                    }
                    if (strBuffer.ToString() == ((int)TEOGlobal.tmcomms.nextmail203).ToString())
@@ -183,6 +196,7 @@ namespace TEO
                    strBuffer.Clear();
                    while ((atomVal = stream.ReadByte()) != 0)
                    {
+                       if (atomVal == -1) throw new EndOfStreamException();
                        strBuffer.Append((char)atomVal);
                    }
                    if (strBuffer.ToString() == ((int)TEOGlobal.tmcomms.gotmail121).ToString())
@@ -222,6 +236,7 @@ namespace TEO
                stream.Write(System.Text.Encoding.ASCII.GetBytes(msg), 0, msg.Length);
 
                while ((atomVal = stream.ReadByte()) != 0) {
+                   if (atomVal == -1) throw new EndOfStreamException();
                    strBuffer.Append((char)atomVal);
                }
                 
@@ -305,8 +320,9 @@ namespace TEO
                   }
                    return true;
                }
-               catch (Exception)
+               catch (Exception ex)
                { 
+                   Log.wlog(ex, "SaveMail", Log.tlog.server);
                    return false;
                }
                finally{
@@ -330,6 +346,7 @@ namespace TEO
                 stream.Write(System.Text.Encoding.ASCII.GetBytes(msg), 0, msg.Length);
 
                 while ((atomVal = stream.ReadByte()) != 0) { 
+                    if (atomVal == -1) throw new EndOfStreamException();
                     strBuffer.Append((char)atomVal);
                    }
                 try
@@ -402,7 +419,7 @@ namespace TEO
                 {
                       strBuffer.Clear();
                       while ((atomVal = stream.ReadByte()) != 0)
-                      { strBuffer.Append((char)atomVal); }
+                      { if (atomVal == -1) throw new EndOfStreamException(); strBuffer.Append((char)atomVal); }
                       if (strBuffer.ToString() == ((int)TEOGlobal.tmcomms.gotregresult105).ToString())  
                         {    
                             msg = TEOGlobal.GetText(Serialisation.Serialize(signin)) + (char)0;
@@ -412,7 +429,7 @@ namespace TEO
                       else { return strBuffer.ToString(); }
                       strBuffer.Clear();                   
                       while ((atomVal = stream.ReadByte()) != 0)
-                      { strBuffer.Append((char)atomVal); }
+                      { if (atomVal == -1) throw new EndOfStreamException(); strBuffer.Append((char)atomVal); }
                       return strBuffer.ToString();
                 }
                 return msg;
@@ -550,7 +567,7 @@ namespace TEO
 
             }
             catch 
-            { }
+            { tcpClientConnected.Set(); }
 
         }
 

@@ -64,8 +64,8 @@ namespace TEOClient
             string exec = Global.ExecPath() + name;
             if (File.Exists(exec))
             {
-                Bitmap img = new Bitmap(Global.ExecPath() + name);
-                return Global.ResizePicByWidth(img, 16);
+                using (Bitmap img = new Bitmap(Global.ExecPath() + name))
+                    return Global.ResizePicByWidth(img, 16);
             }
             else
             {
