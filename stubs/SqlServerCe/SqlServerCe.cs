@@ -1,5 +1,5 @@
 // Stand-in for SQL Server Compact (System.Data.SqlServerCe), which has no build for Mono: only the classes and
-// members that DB.cs and CLIENT.cs call. Each hands on to Mono.Data.Sqlite over a local SQLite file;
+// members that DB.cs and Client.cs call. Each hands on to Mono.Data.Sqlite over a local SQLite file;
 // TEOGlobal.localDB is its connection string ("Data Source=<file>").
 using System.Data;
 using Mono.Data.Sqlite;
