@@ -8,7 +8,6 @@ namespace TEO
 {
     public class Client
     {
-        private const int NUMBER_OF_THREADS = 2000;
         public delegate void clientreceive(object sender, string msg);
         public event clientreceive ClientRec;
         int port;
@@ -59,7 +58,7 @@ namespace TEO
                     client.Close();
                     CreateMail.SendFailed((TEOGlobal.tblock)obj, server);
                     serversendfailed = true;
-                    resultstr = 1000.ToString();                    
+                    resultstr = ((int)TEOGlobal.tmcomms.connectionrefused1000).ToString();                    
                     if (ClientRec != null)
                     {
                         ClientRec(this, resultstr);
@@ -118,7 +117,7 @@ namespace TEO
                 Log.wlog(ex, "work(obj) client", Log.tlog.client);
                 if (((TEOGlobal.tblock)obj).mcomm != TEOGlobal.tmcomms.register100)
                 { CreateMail.SendFailed((TEOGlobal.tblock)obj, server); }
-                string _retmsg = 1002.ToString();
+                string _retmsg = ((int)TEOGlobal.tmcomms.unknownserver).ToString();
                 if (ClientRec != null)
                 {
                     ClientRec(this, _retmsg);
@@ -179,14 +178,14 @@ namespace TEO
                     resultstr = ((int)TEOGlobal.tmcomms.error).ToString();
                     return resultstr;
                 }
-                if (buffer.ToString() == NUMBER_OF_THREADS.ToString())
+                if (buffer.ToString() == ((int)TEOGlobal.tmcomms.trialEnded2000).ToString())
                 {
-                    resultstr = NUMBER_OF_THREADS.ToString();
+                    resultstr = ((int)TEOGlobal.tmcomms.trialEnded2000).ToString();
                     return resultstr;
                 }
-                if (buffer.ToString() == "2001")
+                if (buffer.ToString() == ((int)TEOGlobal.tmcomms.noPayment2001).ToString())
                 {
-                    resultstr = "2001";
+                    resultstr = ((int)TEOGlobal.tmcomms.noPayment2001).ToString();
                     return resultstr;
                 }
                 if (buffer.ToString() == "1")

@@ -51,7 +51,7 @@ namespace TEO
                     wmail.Sended = DateTime.Now;
                     wmail.Pkey = TEOGlobal.signin.pkey;
                     wmail.Subject = "Welcome";
-                    wmail.Permissions = 16;
+                    wmail.Permissions = TEOGlobal.permPlainText;
                     wmail.Password = TEOGlobal.cpwd("");
 
 
