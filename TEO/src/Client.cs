@@ -117,10 +117,9 @@ namespace TEO
                 Log.wlog(ex, "work(obj) client", Log.tlog.client);
                 if (((TEOGlobal.tblock)obj).mcomm != TEOGlobal.tmcomms.register100)
                 { CreateMail.SendFailed((TEOGlobal.tblock)obj, server); }
-                string _retmsg = ((int)TEOGlobal.tmcomms.unknownserver).ToString();
                 if (ClientRec != null)
                 {
-                    ClientRec(this, _retmsg);
+                    ClientRec(this, ((int)TEOGlobal.tmcomms.unknownserver).ToString());
                 }
             }
             finally
@@ -143,7 +142,6 @@ namespace TEO
             string str = rsp + '\0';
             TMail tmail = null;
             bool endofstream = false;
-            string resultstr;
             
             try
             {
@@ -170,23 +168,19 @@ namespace TEO
                 }
                 if (buffer.ToString() == ((int)TEOGlobal.tmcomms.unknown998).ToString())
                 {
-                    resultstr = ((int)TEOGlobal.tmcomms.unknown998).ToString();
-                    return resultstr;
+                    return ((int)TEOGlobal.tmcomms.unknown998).ToString();
                 }
                 if (buffer.ToString() == ((int)TEOGlobal.tmcomms.error).ToString())
                 {
-                    resultstr = ((int)TEOGlobal.tmcomms.error).ToString();
-                    return resultstr;
+                    return ((int)TEOGlobal.tmcomms.error).ToString();
                 }
                 if (buffer.ToString() == ((int)TEOGlobal.tmcomms.trialEnded2000).ToString())
                 {
-                    resultstr = ((int)TEOGlobal.tmcomms.trialEnded2000).ToString();
-                    return resultstr;
+                    return ((int)TEOGlobal.tmcomms.trialEnded2000).ToString();
                 }
                 if (buffer.ToString() == ((int)TEOGlobal.tmcomms.noPayment2001).ToString())
                 {
-                    resultstr = ((int)TEOGlobal.tmcomms.noPayment2001).ToString();
-                    return resultstr;
+                    return ((int)TEOGlobal.tmcomms.noPayment2001).ToString();
                 }
                 if (buffer.ToString() == "1")
                 {
@@ -204,13 +198,11 @@ namespace TEO
                         }
                         if (buffer.ToString() == "202")
                         {
-                            resultstr = "202";
-                            return resultstr;
+                            return "202";
                         }
                         if (buffer.ToString() == ((int)TEOGlobal.tmcomms.error).ToString())
                         {
-                            resultstr = ((int)TEOGlobal.tmcomms.error).ToString();
-                            return resultstr;
+                            return ((int)TEOGlobal.tmcomms.error).ToString();
                         }
                         if (buffer.ToString() == "200")
                         {
@@ -222,8 +214,7 @@ namespace TEO
                         }
                         if (buffer.ToString() == ((int)TEOGlobal.tmcomms.error).ToString())
                         {
-                            resultstr = ((int)TEOGlobal.tmcomms.error).ToString();
-                            return resultstr;
+                            return ((int)TEOGlobal.tmcomms.error).ToString();
                         }
                         rsp = "203";
                         buffer.Clear();
@@ -245,8 +236,7 @@ namespace TEO
                             str = rsp + '\0';
                             stream.Write(Encoding.ASCII.GetBytes(str), 0, str.Length);
                             Log.wlog(exdx, "deserialize mail", Log.tlog.client);                            
-                            resultstr = ((int)TEOGlobal.tmcomms.error).ToString();
-                            return resultstr;
+                            return ((int)TEOGlobal.tmcomms.error).ToString();
                         };
 
                         Client.ProceedMail(tmail);
@@ -257,8 +247,7 @@ namespace TEO
                         
                     }
                 }
-                resultstr = "205";
-                return resultstr;
+                return "205";
                         
             }
             catch (Exception ex)
@@ -266,13 +255,11 @@ namespace TEO
                 Log.wlog(ex, "Getmail", Log.tlog.client);
                 if (ex.HResult == -2146232800)
                 {
-                    resultstr = "1001";
-                    return resultstr;
+                    return "1001";
                 }
                 else
                 {
-                    resultstr = ((int)TEOGlobal.tmcomms.error).ToString();
-                    return resultstr;
+                    return ((int)TEOGlobal.tmcomms.error).ToString();
                 }
             }
             finally
@@ -351,13 +338,11 @@ namespace TEO
                 }
                 if (buffer.ToString() == ((int)TEOGlobal.tmcomms.unknown998).ToString())
                 {
-                    resultstr = ((int)TEOGlobal.tmcomms.unknown998).ToString();
-                    return resultstr;
+                    return ((int)TEOGlobal.tmcomms.unknown998).ToString();
                 }
                 if (buffer.ToString() == ((int)TEOGlobal.tmcomms.error).ToString())
                 {
-                    resultstr = ((int)TEOGlobal.tmcomms.error).ToString();
-                    return resultstr;
+                    return ((int)TEOGlobal.tmcomms.error).ToString();
                 }
                 if (buffer.ToString() == "1")
                 {
@@ -381,17 +366,14 @@ namespace TEO
                             if (input == -1) throw new EndOfStreamException();
                             buffer.Append((char)input);
                         }
-                        resultstr = buffer.ToString();
-                        return resultstr;
+                        return buffer.ToString();
                     }
                     else
                     {
-                        resultstr = buffer.ToString();
-                        return resultstr;
+                        return buffer.ToString();
                     }                    
                 }
-                resultstr ="";
-                return resultstr;
+                return "";
             }
             catch (Exception exd)
             {

@@ -19,8 +19,7 @@ namespace TEO
             {
                 SqlCommand dbcommand = new SqlCommand(command, dbcon);
                 dbcon.Open();
-                int num = dbcommand.ExecuteNonQuery();
-                return num;
+                return dbcommand.ExecuteNonQuery();
             }
             catch(SqlException sqlex)
             {
@@ -40,8 +39,7 @@ namespace TEO
             {
                 OleDbCommand dbcommand = new OleDbCommand(command, dbcon);
                 dbcon.Open();
-                int num = dbcommand.ExecuteNonQuery();
-                return num;
+                return dbcommand.ExecuteNonQuery();
             }
             catch (OleDbException OleDBex)
             {

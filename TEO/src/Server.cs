@@ -88,8 +88,7 @@ namespace TEO
                }
                catch (Exception ex)
                {
-                   int pr = (int)TEOGlobal.tmcomms.error;
-                   msg = pr.ToString() + (char)0;
+                   msg = ((int)TEOGlobal.tmcomms.error).ToString() + (char)0;
                    stream.Write(System.Text.Encoding.ASCII.GetBytes(msg), 0, msg.Length);
                    Log.wlog(ex, msg, Log.tlog.server);
                    return ex.Message;
@@ -99,11 +98,9 @@ namespace TEO
                
                if (res.Tables[0].Rows.Count ==0)
                {
-                   int pr = (int)TEOGlobal.tmcomms.unknown998;
-                   msg = pr.ToString() + (char)0;
+                   msg = ((int)TEOGlobal.tmcomms.unknown998).ToString() + (char)0;
                    stream.Write(System.Text.Encoding.ASCII.GetBytes(msg), 0, msg.Length);
-                    int pr2 = (int)TEOGlobal.tmcomms.unknown998;
-                    return pr2.ToString();
+                    return ((int)TEOGlobal.tmcomms.unknown998).ToString();
                }
                 
                chklog = CheckUser(res.Tables[0].Rows[0]["MID"].ToString());
@@ -139,13 +136,11 @@ namespace TEO
                 Log.wlog(ex, msg, Log.tlog.server);
                if (ex.HResult == -2146232800)
                {
-                   int pr = (int)TEOGlobal.tmcomms.timeout1001;
-                   return pr.ToString();
+                   return ((int)TEOGlobal.tmcomms.timeout1001).ToString();
                }
                else
                {
-                   int pr2 = (int)TEOGlobal.tmcomms.error;
-                   return pr2.ToString();
+                   return ((int)TEOGlobal.tmcomms.error).ToString();
                }
             }           
         }
@@ -161,22 +156,19 @@ namespace TEO
                res = DB.SQLResultOleDB("Select * from Message where FKMUSER='" + signin.toUid + "' AND TRANSPORT=0");
                if (res.Tables[0].Rows.Count == 0)
                {
-                   int pr02 = (int)TEOGlobal.tmcomms.nomail202;
-                   msg = pr02.ToString() + (char)0;
+                   msg = ((int)TEOGlobal.tmcomms.nomail202).ToString() + (char)0;
                    stream.Write(System.Text.Encoding.ASCII.GetBytes(msg), 0, msg.Length);
-                   return pr02.ToString();
+                   return ((int)TEOGlobal.tmcomms.nomail202).ToString();
                }
                for (int i = 0; i < res.Tables[0].Rows.Count; i++)
                {
                    if (i == (res.Tables[0].Rows.Count) - 1)
                    {
-                       int pr0 = (int)TEOGlobal.tmcomms.lastmail201;
-                       msg = pr0.ToString() + (char)0;
+                       msg = ((int)TEOGlobal.tmcomms.lastmail201).ToString() + (char)0;
                    }
                    else
                    {
-                       int pr1 = (int)TEOGlobal.tmcomms.delivermail200;
-                       msg = pr1.ToString() + (char)0;
+                       msg = ((int)TEOGlobal.tmcomms.delivermail200).ToString() + (char)0;
                    }
                    mailid = res.Tables[0].Rows[i]["MESSAGEID"].ToString();
                    stream.Write(System.Text.Encoding.ASCII.GetBytes(msg), 0, msg.Length);
@@ -206,8 +198,7 @@ namespace TEO
                    if (strBuffer.ToString() == ((int)TEOGlobal.tmcomms.error).ToString())
                        return ((int)TEOGlobal.tmcomms.error).ToString();
                }
-               int pr = (int)TEOGlobal.tmcomms.EOC300;
-               msg = pr.ToString() + (char)0;
+               msg = ((int)TEOGlobal.tmcomms.EOC300).ToString() + (char)0;
                stream.Write(System.Text.Encoding.ASCII.GetBytes(msg), 0, msg.Length);
                return ((int)TEOGlobal.tmcomms.allmailssended204).ToString();
            }
