@@ -27,7 +27,7 @@ namespace TEO.Tests
 
         static Fixture()
         {
-            TEOGlobal.cc = ConfigurationManager.OpenExeConfiguration(typeof(Server).Assembly.Location)
+            TEOGlobal.connectionString = ConfigurationManager.OpenExeConfiguration(typeof(Server).Assembly.Location)
                 .ConnectionStrings.ConnectionStrings["TEO"].ConnectionString;
             Server.startListetener();
             Server.listhread.IsBackground = true;
@@ -58,7 +58,7 @@ namespace TEO.Tests
 
         public static long CountOnServer(string sql, params object[] values)
         {
-            using (NpgsqlConnection con = new OleDb.OleDbConnection(TEOGlobal.cc).connection)
+            using (NpgsqlConnection con = new OleDb.OleDbConnection(TEOGlobal.connectionString).connection)
             {
                 con.Open();
                 NpgsqlCommand cmd = new NpgsqlCommand(sql, con);

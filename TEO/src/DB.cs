@@ -14,7 +14,7 @@ namespace TEO
 
         public static Int32 SQLExecuteClient(String command)
         {
-            SqlConnection dbcon = new SqlConnection(TEOGlobal.cc);
+            SqlConnection dbcon = new SqlConnection(TEOGlobal.connectionString);
             try
             {
                 SqlCommand dbcommand = new SqlCommand(command, dbcon);
@@ -34,7 +34,7 @@ namespace TEO
 
         public static Int32 SQLExecuteOleDB(String command)
         {
-            OleDbConnection dbcon = new OleDbConnection(TEOGlobal.cc);
+            OleDbConnection dbcon = new OleDbConnection(TEOGlobal.connectionString);
             try
             {
                 OleDbCommand dbcommand = new OleDbCommand(command, dbcon);
@@ -57,7 +57,7 @@ namespace TEO
         public static Int32 SQLCommand(String commandstr, OleDbParameter[] param)
         {
             int num = -1;
-            OleDbConnection dbcon = new OleDbConnection(TEOGlobal.cc);
+            OleDbConnection dbcon = new OleDbConnection(TEOGlobal.connectionString);
             try
             {
                 OleDbCommand dbcommand = dbcon.CreateCommand();
@@ -143,7 +143,7 @@ namespace TEO
             DataSet result = new DataSet();
             try
             {
-                OleDbConnection connect = new OleDbConnection(TEOGlobal.cc);                
+                OleDbConnection connect = new OleDbConnection(TEOGlobal.connectionString);                
                 OleDbDataAdapter dbda = new OleDbDataAdapter(command, connect);
                 dbda.Fill(result);
                 return result;

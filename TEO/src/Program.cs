@@ -7,7 +7,7 @@ namespace TEO
     {
         static void Main()
         {
-            TEOGlobal.cc = ConfigurationManager.ConnectionStrings["TEO"].ConnectionString;
+            TEOGlobal.connectionString = ConfigurationManager.ConnectionStrings["TEO"].ConnectionString;
             Server server = new Server();
             server.ServerRec += (sender, msg) => Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + msg);
             server.startListetener();

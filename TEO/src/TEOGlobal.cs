@@ -13,7 +13,7 @@ namespace TEO
 
      
         #region glob variablen
-        internal static string cc = "Provider=SQLOLEDB.1;Password=<db-password>" +
+        internal static string connectionString = "Provider=SQLOLEDB.1;Password=<db-password>" +
                                    ";Persist Security Info=True" +
                                    ";User ID=sa;Initial Catalog=TEO" +
                                    ";Data Source=dbhost.example\\sqlexpress";
